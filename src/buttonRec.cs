@@ -88,7 +88,7 @@ public  class buttonRec
     public bool bSendingData = false;
     public UDP_Rec_Data recData = new UDP_Rec_Data();
 
-    static IPEndPoint RemotePoint = new IPEndPoint(IPAddress.Parse("192.168.15.255"), 7408); 
+    static IPEndPoint RemotePoint;
     
     /// <summary>
     /// Without Pack = 1 this layout uses default alignment, so its marshalled size can include
@@ -130,6 +130,8 @@ public  class buttonRec
             // A second call would try to bind the same local port again and throw.
             if (binitailed)
                 return;
+            // Commands go to the configured board address until the first frame names its sender.
+            RemotePoint = new IPEndPoint(LansaLia.SimulateDevice.BoardIP, 7408);
             
             ipLocalEndPoint = new IPEndPoint(IPAddress.Any, 8410);
             

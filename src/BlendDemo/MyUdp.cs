@@ -34,16 +34,16 @@ namespace BlendDemo
                 {
                         if (LansaLia.SimulateDevice.bdebug)
                         {
-                            Sendendpoint = new IPEndPoint(IPAddress.Parse("192.168.16.101"), 7409);
+                            Sendendpoint = new IPEndPoint(LansaLia.SimulateDevice.PlatformLocalIP, 7409);
                         }
                         else
                         {
-                            Sendendpoint = new IPEndPoint(IPAddress.Parse("192.168.16.201"), 7409);
+                            Sendendpoint = new IPEndPoint(LansaLia.SimulateDevice.PlatformIP, 7409);
                         }
 
-                        // Binds to a fixed local address and port, so Init fails when that address
-                        // is not on this host.
-                        IPAddress smip = IPAddress.Parse("192.168.16.101");
+                        // Binds to the configured local address and port, so Init fails when that
+                        // address is not on this host.
+                        IPAddress smip = LansaLia.SimulateDevice.PlatformLocalIP;
                         IPEndPoint localendpoint = new IPEndPoint(smip, 8411);
                         Sendclient = new UdpClient(localendpoint);
                    
@@ -51,7 +51,7 @@ namespace BlendDemo
                     {
                         // A bind failure for the second client is logged and leaves it null; Init
                         // still reports success.
-                        Sendclient17 = new UdpClient(new IPEndPoint(IPAddress.Parse("192.168.17.101"), 8412));
+                        Sendclient17 = new UdpClient(new IPEndPoint(LansaLia.SimulateDevice.SeatLocalIP, 8412));
                     }
                     catch (Exception e )
                     {

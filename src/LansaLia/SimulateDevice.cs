@@ -9,9 +9,20 @@ namespace LansaLia
     public partial class SimulateDevice
     {
         /// <summary>
-        /// When true, Start sends the seat-platform packets to the .101 address instead of .201.
+        /// When true, the platform packets go to the local addresses (PlatformLocalIP, SeatLocalIP)
+        /// instead of PlatformIP and SeatIP.
         /// </summary>
         public static bool bdebug = false;
+        /// <summary>
+        /// Device addresses, each an optional key of [Setting] in YSConfig.ini: the main platform
+        /// (port 7409) and the seat (port 7410), the local addresses their frames leave from
+        /// (ports 8411 and 8412), and the I/O board (port 7408).
+        /// </summary>
+        public static IPAddress PlatformIP = IPAddress.Parse("192.168.16.201");
+        public static IPAddress PlatformLocalIP = IPAddress.Parse("192.168.16.101");
+        public static IPAddress SeatIP = IPAddress.Parse("192.168.17.201");
+        public static IPAddress SeatLocalIP = IPAddress.Parse("192.168.17.101");
+        public static IPAddress BoardIP = IPAddress.Parse("192.168.15.255");
         buttonRec btn = new buttonRec();
         Thread th = null;
         MYUDPClient mYUDPClient = new MYUDPClient();
@@ -37,11 +48,11 @@ namespace LansaLia
             }
             if (bdebug)
             {
-                remoteplat2 = new IPEndPoint(IPAddress.Parse("192.168.17.101"), 7410);
+                remoteplat2 = new IPEndPoint(SeatLocalIP, 7410);
             }
             else
             {
-                remoteplat2 = new IPEndPoint(IPAddress.Parse("192.168.17.201"), 7410);
+                remoteplat2 = new IPEndPoint(SeatIP, 7410);
             }
 
             // -1 never equals a real touch value or the free state 0, so the next LockWheel or
@@ -241,8 +252,8 @@ namespace LansaLia
         /// <summary>
         /// Reads pedal calibration, wheel settings and the controller version from YSConfig.ini.
         /// Required keys are read in order inside one try, so the first missing or bad key skips
-        /// all keys after it, and the defaults stay. The last three keys are optional and each has
-        /// its own try.
+        /// all keys after it, and the defaults stay. The keys after Version are optional and each
+        /// has its own try.
         /// </summary>
         private void LoadConfig()
         {
@@ -303,6 +314,11 @@ namespace LansaLia
                         benableRealtimeData = int.Parse(ini.ReadValue("Setting", "RealtimeData")) > 0;
                     }
                     catch (Exception) { }
+                    PlatformIP = ReadAddress(ini, "PlatformIP", PlatformIP);
+                    PlatformLocalIP = ReadAddress(ini, "PlatformLocalIP", PlatformLocalIP);
+                    SeatIP = ReadAddress(ini, "SeatIP", SeatIP);
+                    SeatLocalIP = ReadAddress(ini, "SeatLocalIP", SeatLocalIP);
+                    BoardIP = ReadAddress(ini, "BoardIP", BoardIP);
                 }
                 else
                 {
@@ -316,6 +332,21 @@ namespace LansaLia
                 Debug.WriteLine("配置出错：" + ee);
             }
 
+        }
+
+        /// <summary>
+        /// Reads an optional address key; a missing or bad value keeps the current address.
+        /// </summary>
+        private IPAddress ReadAddress(IniHelper ini, string key, IPAddress current)
+        {
+            try
+            {
+                return IPAddress.Parse(ini.ReadValue("Setting", key));
+            }
+            catch (Exception)
+            {
+                return current;
+            }
         }
 
         /// <summary>

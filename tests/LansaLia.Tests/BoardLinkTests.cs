@@ -4,8 +4,6 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace LansaLia.Tests
 {
     public class BoardLinkTests
