@@ -26,7 +26,7 @@ namespace BlendDemo
         public static bool filterEnalbed = true;
         /// <summary>
         /// One FIFO of FilterLen samples per axis; Init must run before Filter, or dlistarry is
-        /// empty.
+        /// empty. Init builds the windows aside and swaps them in, so it can run while sending.
         /// </summary>
         static List<List<int>> dlistarry = new List<List<int>>();
         public static int[] AxisOff = new int[7];
@@ -34,6 +34,7 @@ namespace BlendDemo
         public static void Init()
         {
             //滤波初始化
+            List<List<int>> lists = new List<List<int>>();
             for (int i = 0; i < 7; i++)
             { 
                 // Zero-filling makes the first outputs ramp up from 0 instead of jumping.
@@ -42,8 +43,9 @@ namespace BlendDemo
                 {
                     list.Add(0);
                 }
-                dlistarry.Add(list);
+                lists.Add(list);
             }
+            dlistarry = lists;
         }
         
         /// <summary>

@@ -215,8 +215,9 @@ namespace LansaLia
             pos6.Z = stewartPlatform.CenterZ;
 
             // p2pusles returns two zeros when the platform cannot solve the pose, so the seat is
-            // then sent to pulse 0.
+            // then sent to pulse 0. thSendacc keeps sending this target until SetAttitude2Axis.
             int[] tmp = p2pusles(pos6);
+            realpulse2 = tmp;
             acplat2.position[0] = tmp[0];
             acplat2.position[1] = tmp[1];
             acplat2.time = tim;

@@ -1320,8 +1320,8 @@ namespace LansaLia
         bool bwheellocked = false;
         /// <summary>
         /// Maps vehicle attitude onto the main platform at mid height. Angles are negated. Acc_z is
-        /// scaled by 2/12 into radians and averaged over FilterPlatform samples. laccz is shared
-        /// with SetAttitude2Axis, so both methods add to and trim the same list.
+        /// scaled by 2/12 into radians and averaged over FilterPlatform samples in laccz; the seat
+        /// keeps its own average in laccz2.
         /// </summary>
         public void SetAttitude(Attitude attitude)
         {
@@ -1355,6 +1355,7 @@ namespace LansaLia
         StewartPlatform stewartPlatform = new StewartPlatform();
         int friction = 0;
         List<double> laccz = new List<double>();
+        List<double> laccz2 = new List<double>();
         List<double> listv = new List<double>();
         int speedwindowsize = 8;
 
@@ -1372,8 +1373,8 @@ namespace LansaLia
             //座椅位置
             SetAttitude2Axis(attitude2);
         }
-        bool filterenable = false;
-        int platformfilterlen = 0;
+        bool filterenable = BlendDemo.MyPort.filterEnalbed;
+        int platformfilterlen = BlendDemo.MyPort.FilterLen;
         /// <summary>
         /// 平台
         /// </summary>
@@ -1409,6 +1410,8 @@ namespace LansaLia
             {
                 platformfilterlen = value;
                 BlendDemo.MyPort.FilterLen = value;
+                // The windows are rebuilt at the new length.
+                BlendDemo.MyPort.Init();
             }
         }
         /// <summary>
@@ -1420,15 +1423,15 @@ namespace LansaLia
             if (!runing)
                 return;
             double vv = attitude.Acc_z / 180.0 * Math.PI;
-            laccz.Add(vv);
-            if (laccz.Count > FilterChair)
-                laccz.RemoveAt(0);
+            laccz2.Add(vv);
+            if (laccz2.Count > FilterChair)
+                laccz2.RemoveAt(0);
             double s = 0;
-            for (int i = 0; i < laccz.Count; i++)
+            for (int i = 0; i < laccz2.Count; i++)
             {
-                s += laccz[i];
+                s += laccz2[i];
             }
-            s = s / laccz.Count;
+            s = s / laccz2.Count;
 
             double k = attitude.Acc_x * 0.2 / 180 * Math.PI;
             my6pos pos6 = new my6pos();
@@ -1544,8 +1547,12 @@ namespace LansaLia
 
 
 
+        /// <summary>
+        /// Applies the config's engine vibration as EngineAcc does; the other members are unread.
+        /// </summary>
         public void SetConfig(DeviceConfig deviceConfig)
         {
+            EngineAcc(deviceConfig.VibrationAmplitude > 0, deviceConfig.VibrationFreq, deviceConfig.VibrationAmplitude);
         }
         private double DW = 2000;
         private double DL = 2000;

@@ -63,17 +63,16 @@ namespace LansaLia
         public double ADU
         {
             get { return a*180/Math.PI; }
-            // The setter stores the value as given, without converting from degrees, and raises no
-            // notification.
-            set { a = value; if (PropertyChanged != null) { } }
+            // The setter converts from degrees and goes through A, which notifies.
+            set { A = value * Math.PI / 180; }
         }
         public double BDU
         {
-            // Reads b in degrees, e.g. b = π/6 gives 30; the setter stores into b unconverted.
+            // Reads b in degrees, e.g. b = π/6 gives 30; the setter converts through B.
             get { return b * 180 / Math.PI; }
             set
             {
-                b = value; if (PropertyChanged != null) { }
+                B = value * Math.PI / 180;
             }
         }
         public double B

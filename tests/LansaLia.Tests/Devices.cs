@@ -58,6 +58,15 @@ namespace LansaLia.Tests
         }
     }
 
+    /// <summary>A device started once for all the tests of a class.</summary>
+    public sealed class StartedDevices : Devices
+    {
+        public StartedDevices()
+        {
+            Start();
+        }
+    }
+
     /// <summary>
     /// Plays the I/O board (7408), the main platform (7409) and the seat (7410) on 127.0.0.1, with a
     /// YSConfig.ini in a temp folder that points the library at them.
@@ -114,6 +123,13 @@ namespace LansaLia.Tests
         public int[] Main(Func<int[], bool> until)
         {
             return Legs(Platform.Wait(Platform.Count, f => until(Legs(f))));
+        }
+
+        /// <summary>The main platform's legs once a move has had time to pass the filter window.</summary>
+        public int[] Steady()
+        {
+            Thread.Sleep(300);
+            return Main(l => true);
         }
 
         /// <summary>A 120-byte board frame: header, every io at 1 (released), then the changes.</summary>
