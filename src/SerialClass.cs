@@ -255,8 +255,19 @@ public class SerialClass
         List<string> res = new List<string>();
          string [] allSerials = getSerials();
          foreach (string s in allSerials)
-         { 
-             
+         {
+             try
+             {
+                 using (SerialPort port = new SerialPort(s))
+                 {
+                     port.Open();
+                     res.Add(s);
+                     port.Close();
+                 }
+             }
+             catch (Exception)
+             {
+             }
          }
 
          return res.ToArray();

@@ -1331,7 +1331,7 @@ namespace LansaLia
             tempattitude = attitude;
             double vv = attitude.Acc_z * 2.0 / 12.0 / 180.0 * Math.PI;
             laccz.Add(vv);
-            if (laccz.Count > FilterPlatform)
+            while (laccz.Count > FilterPlatform)
                 laccz.RemoveAt(0);
             double s = 0;
             for (int i = 0; i < laccz.Count; i++)
@@ -1424,7 +1424,7 @@ namespace LansaLia
                 return;
             double vv = attitude.Acc_z / 180.0 * Math.PI;
             laccz2.Add(vv);
-            if (laccz2.Count > FilterChair)
+            while (laccz2.Count > FilterChair)
                 laccz2.RemoveAt(0);
             double s = 0;
             for (int i = 0; i < laccz2.Count; i++)

@@ -66,6 +66,31 @@ namespace LansaLia.Tests
         }
 
         [Fact]
+        public void LoweringFilterPlatformShortensTheAccZWindow()
+        {
+            var level = new Attitude();
+            var bump = new Attitude { Acc_z = 6 };
+            try
+            {
+                d.Device.SetAttitude(bump);
+                d.Device.SetAttitude(bump);
+                int[] full = d.Steady();
+                d.Device.SetAttitude(level);
+                d.Device.SetAttitude(level);
+                d.Steady();
+                d.Device.FilterPlatform = 1;
+                d.Device.SetAttitude(bump);
+                Assert.Equal(full, d.Steady());
+            }
+            finally
+            {
+                d.Device.FilterPlatform = 2;
+                d.Device.SetAttitude(level);
+                d.Device.SetAttitude(level);
+            }
+        }
+
+        [Fact]
         public void VibrationSwingsTheTargetsAroundMidHeight()
         {
             d.Device.SetAttitude(new Attitude());
