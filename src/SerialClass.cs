@@ -37,6 +37,9 @@ public class SerialClass
     {          
         try
         {
+            // A port opened earlier by this instance is closed first, so its handle is released.
+            if (_serialPort != null)
+                closePort();
             // Always 8 data bits, no parity, one stop bit. No DataReceived handler is attached on
             // this path.
             _serialPort = new SerialPort(comPortName, iBoud,
@@ -52,8 +55,8 @@ public class SerialClass
                 _serialPort.Open();
                 isopned = true;
             }
-            // Any exception, such as a missing or busy port, returns false and leaves isopned
-            // unchanged.
+            // Any exception, such as a missing or busy port, returns false; isopned is then false
+            // if an earlier port was closed above, and otherwise unchanged.
             return true;
         }
         catch (Exception )

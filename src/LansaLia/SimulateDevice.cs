@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Threading;
 using System.IO;
 using System.Net;
@@ -55,10 +56,11 @@ namespace LansaLia
                 remoteplat2 = new IPEndPoint(SeatIP, 7410);
             }
 
-            // -1 never equals a real touch value or the free state 0, so the next LockWheel or
-            // UnlockWheel call always sends its command.
+            // -1 never equals a real touch value or the free state 0, nor mode 0 a real wheel mode,
+            // so the next LockWheel, UnlockWheel or SetWheelMode call always sends its command.
             lasttouch = -1;
             wheelstate = -1;
+            Lastparm = new int[7];
             bled1 = false;
             bled2 = false;
             Led3 = true;
@@ -291,8 +293,8 @@ namespace LansaLia
                     MinHandbrake = dsf[0];
                     MaxHandbrake = dsf[1];
                     // The stored offset has the opposite sign from the Wheel value in the file.
-                    posoff = -double.Parse(ini.ReadValue("Setting", "Wheel"));
-                    RoundScale = double.Parse(ini.ReadValue("Setting", "RoundScale"));
+                    posoff = -double.Parse(ini.ReadValue("Setting", "Wheel"), CultureInfo.InvariantCulture);
+                    RoundScale = double.Parse(ini.ReadValue("Setting", "RoundScale"), CultureInfo.InvariantCulture);
 
                     baddHuizhong = int.Parse(ini.ReadValue("Setting", "Huizhong"));
                     // Version selects how processState decodes the controller inputs (1, 2, 3 or
@@ -360,7 +362,7 @@ namespace LansaLia
             double[] s1 = new double[ss.Length];
             for (int i = 0; i < s1.Length; i++)
             {
-                s1[i] = double.Parse(ss[i]);
+                s1[i] = double.Parse(ss[i], CultureInfo.InvariantCulture);
             }
             return s1;
         }

@@ -318,13 +318,13 @@ namespace LansaLia
                 curstate.Outlinelamp = btn.recData.io5 != 1;
                 curstate.Lowbeam = btn.recData.io6 != 1;
                 curstate.Highbeam = btn.recData.io7 != 1;
-                curstate.HighbeamRaise = btn.recData.io7 != 1;
+                curstate.HighbeamRaise = btn.recData.io8 != 1;
                 curstate.KEYACC = btn.recData.io9 != 1;
                 curstate.KEYON = btn.recData.io10 != 1;
                 curstate.KEYStart = !curstate.KEYACC && curstate.KEYON;
                 curstate.WiperHigh = btn.recData.io13 != 1;
                 curstate.WiperMist = btn.recData.io14 != 1;
-                curstate.WiperLow = btn.recData.io14 != 1;
+                curstate.WiperLow = btn.recData.io15 != 1;
                 curstate.WiperRaise = btn.recData.io16 != 1;
                 curstate.Horn = btn.recData.io12 != 1;
                 curstate.Gear1 = btn.recData.io21 != 1;
@@ -1195,6 +1195,7 @@ namespace LansaLia
 
             if (!breplace)
                 return;
+            Lastparm = pm;
 
             if (mode == 1)
             {
@@ -1262,6 +1263,7 @@ namespace LansaLia
         public void LockWheel(byte touch)
         {
             wheelstate = -1;
+            Lastparm = new int[7];
             if (lasttouch == touch)
                 return;
             if (touch > 40)
@@ -1313,6 +1315,7 @@ namespace LansaLia
             SaveLog("UnlockWheel");
             wheelstate = 0;
             lasttouch = -1;
+            Lastparm = new int[7];
         }
 
         bool blockstate = false;

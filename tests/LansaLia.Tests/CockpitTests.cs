@@ -27,11 +27,14 @@ namespace LansaLia.Tests
                 f[4 + 9] = 0;   // io10: key on
                 f[4 + 11] = 0;  // io12: horn
                 f[4 + 20] = 0;  // io21: first gear
+                f[4 + 6] = 0;   // io7: high beam
+                f[4 + 13] = 0;  // io14: wiper mist
                 Put(f, 0, 2400); Put(f, 1, 2400); Put(f, 2, 2330); Put(f, 8, 2.9f);
                 BitConverter.GetBytes(163840).CopyTo(f, 100);
             });
             d.Feed(frame, () => s.Throttle == 33 && s.Brake == 66 && s.Clutch == 33);
             Assert.True(s.KEYON && s.KEYStart && !s.KEYACC && s.Horn && s.Gear1 && !s.Gear2 && !s.TurnLeft);
+            Assert.True(s.Highbeam && !s.HighbeamRaise && s.WiperMist && !s.WiperLow);
             Assert.Equal(-90, s.WheelPos, 6);
             Assert.Equal(new double[] { 66, 33, 33, 66 }, new double[] { s.Brake, s.Clutch, s.Throttle, s.Handbrake });
 

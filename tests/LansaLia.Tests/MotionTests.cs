@@ -91,6 +91,19 @@ namespace LansaLia.Tests
         }
 
         [Fact]
+        public void PoseDegreeSettersConvertToRadiansAndNotify()
+        {
+            var pose = new my6pos();
+            var changed = new System.Collections.Generic.List<string>();
+            pose.PropertyChanged += (o, e) => changed.Add(e.PropertyName);
+            pose.ADU = 90;
+            pose.BDU = 30;
+            Assert.Equal(System.Math.PI / 2, pose.A, 9);
+            Assert.Equal(System.Math.PI / 6, pose.B, 9);
+            Assert.Equal(new[] { "A", "ADU", "B", "BDU" }, changed);
+        }
+
+        [Fact]
         public void VibrationSwingsTheTargetsAroundMidHeight()
         {
             d.Device.SetAttitude(new Attitude());
