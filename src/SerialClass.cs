@@ -160,21 +160,20 @@ public class SerialClass
     /// <returns></returns>
     private bool openPort()
     {
-        bool hasError = false;
+        bool opened = false;
         if (_serialPort.IsOpen) _serialPort.Close();
 
         try
         {
             //根据配置的串口号打开端口
             _serialPort.Open();
-            // Despite its name, hasError is true when the port opened.
-            hasError = true;
+            opened = true;
             isopned = true;
         }
         catch (Exception )
         {
         }
-        return hasError;
+        return opened;
     }
     /// <summary>
     /// 关闭端口

@@ -723,8 +723,8 @@ namespace LansaLia
                 // dropped, and the middle three are averaged. Until five samples are present, the
                 // single latest sample is used. The 0.001 factor scales the raw reading into volts
                 // before calibration.
-                double lhache = btn.recData.fval[1] * 0.001;
-                tmplihe.Add(lhache);
+                double lihe = btn.recData.fval[1] * 0.001;
+                tmplihe.Add(lihe);
                 if (tmplihe.Count > minN)
                 {
                     List<double> ltmp = new List<double>();
@@ -735,16 +735,16 @@ namespace LansaLia
                     ltmp.Sort();
                     ltmp.RemoveAt(ltmp.Count - 1);
                     ltmp.RemoveAt(0);
-                    lhache = getavg(ref ltmp);
+                    lihe = getavg(ref ltmp);
                     tmplihe.Clear();
-                    llihe.Add(lhache);
+                    llihe.Add(lihe);
                     // Only the last two averages are kept in each list.
                     if (llihe.Count > maxN)
                         llihe.RemoveAt(0);
                 }
 
-                double ishanche = btn.recData.fval[2] * 0.001;
-                tmpyoumen.Add(ishanche);
+                double youmen = btn.recData.fval[2] * 0.001;
+                tmpyoumen.Add(youmen);
                 if (tmpyoumen.Count > minN)
                 {
                     List<double> ltmp = new List<double>();
@@ -755,14 +755,14 @@ namespace LansaLia
                     ltmp.Sort();
                     ltmp.RemoveAt(ltmp.Count - 1);
                     ltmp.RemoveAt(0);
-                    ishanche = getavg(ref ltmp);
+                    youmen = getavg(ref ltmp);
                     tmpyoumen.Clear();
-                    lyoumen.Add(ishanche);
+                    lyoumen.Add(youmen);
                     if (lyoumen.Count > maxN)
                         lyoumen.RemoveAt(0);
                 }
-                double ibrake = btn.recData.fval[0] * 0.001;
-                tmpbrake.Add(ibrake);
+                double brake = btn.recData.fval[0] * 0.001;
+                tmpbrake.Add(brake);
                 if (tmpbrake.Count > minN)
                 {
                     List<double> ltmp = new List<double>();
@@ -773,18 +773,15 @@ namespace LansaLia
                     ltmp.Sort();
                     ltmp.RemoveAt(ltmp.Count - 1);
                     ltmp.RemoveAt(0);
-                    ibrake = getavg(ref ltmp);
+                    brake = getavg(ref ltmp);
                     tmpbrake.Clear();
-                    lshache.Add(ibrake);
+                    lshache.Add(brake);
                     if (lshache.Count > maxN)
                         lshache.RemoveAt(0);
                 }
 
                 // The handbrake uses the raw channel without the 0.001 scaling or the trimming.
                 curstate.Handbrake = CaliHandbrake(btn.recData.fval[8]);
-                var lihe = lhache;
-                var brake = ibrake;
-                var youmen = ishanche;
 
                 curstate.Clutch = CaliClutch(lihe);
 
