@@ -43,8 +43,7 @@ namespace BlendDemo
 
                         // Binds to the configured local address and port, so Init fails when that
                         // address is not on this host.
-                        IPAddress smip = LansaLia.SimulateDevice.PlatformLocalIP;
-                        IPEndPoint localendpoint = new IPEndPoint(smip, 8411);
+                        IPEndPoint localendpoint = new IPEndPoint(LansaLia.SimulateDevice.PlatformLocalIP, 8411);
                         Sendclient = new UdpClient(localendpoint);
                    
                     try

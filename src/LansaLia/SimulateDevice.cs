@@ -299,8 +299,7 @@ namespace LansaLia
                     baddHuizhong = int.Parse(ini.ReadValue("Setting", "Huizhong"));
                     // Version selects how processState decodes the controller inputs (1, 2, 3 or
                     // 58).
-                    int ver = int.Parse(ini.ReadValue("Setting", "Version"));
-                    controlversion = ver;
+                    controlversion = int.Parse(ini.ReadValue("Setting", "Version"));
                     try
                     {
                         maxPusle = int.Parse(ini.ReadValue("Setting", "MaxPusles"));

@@ -128,8 +128,7 @@ namespace LansaLia
             msg.XYZUVW = ma.XYZUVW;
             msg.BaseDout = (short)ma.Dac[0];
             msg.Dac = 0x12345678;
-            byte[] buff = msg.GetBytes();
-            return buff;
+            return msg.GetBytes();
         }
 
 
@@ -160,8 +159,7 @@ namespace LansaLia
                     {
                         maplat2.position[i] = realpulse2[i];
                     }
-                    byte[] buff = Getbytes(maplat2);
-                    BlendDemo.MyUDP.Send(buff,remoteplat2);
+                    BlendDemo.MyUDP.Send(Getbytes(maplat2), remoteplat2);
                     if (EnableEngineAcc)
                     {
                         // A sine wave over the stopwatch time. With freq 10 Hz and amplitude 1000,
@@ -659,8 +657,7 @@ namespace LansaLia
                 sadc = sb.ToString();
 
                 var val = btn.recData.fval;
-                int id = 4;
-                id = 3;
+                int id = 3;
                 // In version 58 each wiper channel is a simple switch, active below 3.1 V.
                 curstate.WiperLow = val[id] < 3.1;
                 id = 4;
@@ -800,8 +797,6 @@ namespace LansaLia
                 curstate.srcBrake = btn.recData.fval[0];
                 curstate.srcThrottle = btn.recData.fval[2];
                 curstate.srcHandbrake = btn.recData.fval[8];
-                string csv = "";
-                csv = string.Format("{0},{1},{2},{3},{4},{5},{6}", DateTime.Now.ToString("hh:mm:ss.fff"), btn.recData.fval[0], btn.recData.fval[1], btn.recData.fval[2], btn.recData.fval[3], btn.recData.actPos, (btn.bSendingData ? 10000 : 0));
                 // Marks the send flag as consumed for the next pedal cycle.
                 btn.bSendingData = false;
             }
@@ -1340,8 +1335,6 @@ namespace LansaLia
             }
             s = s / laccz.Count;
 
-            double k = attitude.Acc_x * 0.2 / 180 * Math.PI;
-
             position6.A = attitude.Pitch + s;
             position6.B = attitude.Roll;
             position6.Z = Zmax / 2.0f;
@@ -1432,8 +1425,6 @@ namespace LansaLia
                 s += laccz2[i];
             }
             s = s / laccz2.Count;
-
-            double k = attitude.Acc_x * 0.2 / 180 * Math.PI;
             my6pos pos6 = new my6pos();
             pos6.A = attitude.Pitch + s;
             pos6.B = attitude.Roll;
@@ -1682,8 +1673,8 @@ namespace LansaLia
             {
                 h = 600;
                 ///设置参数
-                Ra = (double)500;
-                Rb = (double)(Ra);
+                Ra = 500;
+                Rb = Ra;
                 Xmax = 100;
                 Ymax = 100;
                 Zmax = 255;
@@ -1730,7 +1721,6 @@ namespace LansaLia
                     // The stroke is the leg length with the base raised by Zmax minus the leg
                     // length at rest.
                     Point3 pd = new Point3(new double[3] { PointA3[0].x, PointA3[0].y, h + Zmax });
-                    double i = Point3.Getdis(PointA3[0], SorPoint3[0]);
                     xingcheng = Point3.Getdis(pd, SorPoint3[0]) - Point3.Getdis(PointA3[0], SorPoint3[0]);
                     L0 = Point3.Getdis(PointA3[0], SorPoint3[0]);
                 }
@@ -1824,8 +1814,6 @@ namespace LansaLia
         /// </summary>
         private Point3 CalTrans(Point3 pin, double[][] _R)
         {
-            double[][] R = _R;
-            Point3 Pout;
             double[] x = new double[3];
             double[] In = new double[4] { pin.x, pin.y, pin.z, 1 };
 
@@ -1834,13 +1822,12 @@ namespace LansaLia
                 x[n] = 0;
                 for (int m = 0; m < 4; m++)
                 {
-                    x[n] = x[n] + In[m] * R[n][m];
+                    x[n] = x[n] + In[m] * _R[n][m];
                 }
             }
 
 
-            Pout = new Point3(x);
-            return Pout;
+            return new Point3(x);
         }
 
         static double lastrealpos = 0;

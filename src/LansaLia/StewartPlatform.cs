@@ -189,9 +189,7 @@ namespace LansaLia
             double[] mid = new double[4] { pin.x, pin.y, pin.z, 1 };
             for (int i = 0; i < 3; i++)
             { d[i] = 0; for (int j = 0; j < 4; j++) { d[i] = d[i] + mid[j] * _R[i][j]; } }
-            Point3 ret = new Point3(d);
-
-            return ret;
+            return new Point3(d);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace NSCRC
             UInt16 wCrcValue = 0xFFFF;
             for (uint i = 0; i < unLength; ++i)
             {
-                wCrcValue = (UInt16)(wCrcValue ^ (UInt16)(pszBuf[i]));
+                wCrcValue = (UInt16)(wCrcValue ^ pszBuf[i]);
                 for (int j = 0; j < 8; j++)
                     if ((wCrcValue & 1) == 1)
                     {
