@@ -700,9 +700,9 @@ namespace LansaLia
             }
 
 
-            // The encoder gives 655360 pulses per turn, so actPos 163840 is 90 degrees. The sign
-            // is flipped for WheelPos.
-            float fval = (float)(btn.recData.actPos * 360.0 / 655360.0);
+            // The encoder gives PusleCircle pulses per turn, so actPos 163840 is 90 degrees. The
+            // sign is flipped for WheelPos.
+            float fval = (float)(btn.recData.actPos * 360.0 / PusleCircle);
             GlobalAng = fval;
             curstate.WheelPos = -fval;
 
@@ -1243,8 +1243,8 @@ namespace LansaLia
         int[] Lastparm = new int[7];
         int lasttouch = -1;
         /// <summary>
-        /// Encoder pulses per wheel revolution. The decoding in processState uses the same
-        /// constant.
+        /// Encoder pulses per wheel revolution, for the commands here and the decoding in
+        /// processState.
         /// </summary>
         int PusleCircle = 655360;
         /// <summary>
